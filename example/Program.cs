@@ -1,11 +1,13 @@
 // Example host: creates a datasource class as its host would, prints its events, and reads all of
-// its records. Usage: Example CLASS SETTINGS_JSON, where CLASS is HighriseSimpleDatasource,
-// HighriseDatasource or the COM class HighriseDatasourceDelphiComDll.
+// its records, or previews PREVIEW_SIZE records. Usage: Example CLASS SETTINGS_JSON [PREVIEW_SIZE],
+// where CLASS is HighriseSimpleDatasource, HighriseDatasource or the COM class
+// HighriseDatasourceDelphiComDll.
 using BravaLor.Datasources.DelphiComDll.Interface;
 using BravaLor.Datasources.Highrise.RUS2015;
 using BravaLor.Datasources.RUS2015.Interface;
 using Newtonsoft.Json;
 
+var previewSize = args.Length > 2 ? int.Parse(args[2]) : 0;
 var instance = Activator.CreateInstance(typeof(HighriseDatasource).Assembly.GetTypes().First(t => t.Name == args[0]));
 if (instance is IDatasource datasource)
 {
@@ -14,10 +16,14 @@ if (instance is IDatasource datasource)
     Console.WriteLine("GetInfo: " + JsonConvert.SerializeObject(datasource.GetInfo("{}")));
     Console.WriteLine("Initialize: " + datasource.Initialize(args[1], true));
     Console.WriteLine("AutoCreateFields: " + JsonConvert.SerializeObject(datasource.AutoCreateFields()));
-    datasource.PrepareForRead();
-    while (!datasource.FinishedReading)
-        foreach (var record in datasource.ReadNextData(10))
+    if (previewSize > 0)
+        datasource.PrepareForPreview(previewSize);
+    else
+        datasource.PrepareForRead();
+    do
+        foreach (var record in datasource.ReadNextData(previewSize > 0 ? previewSize : 10))
             Console.WriteLine(JsonConvert.SerializeObject(record));
+    while (previewSize == 0 && !datasource.FinishedReading);
     datasource.FinalizeDatasource();
 }
 else
@@ -33,9 +39,13 @@ else
     Console.WriteLine("GetInfo: " + com.GetInfo("{}"));
     Console.WriteLine("Initialize: " + com.Initialize(args[1], true));
     Console.WriteLine("AutoCreateFields: " + com.AutoCreateFields());
-    com.PrepareForRead();
-    while (!com.FinishedReading)
-        Console.WriteLine(com.ReadNextData(10));
+    if (previewSize > 0)
+        com.PrepareForPreview(previewSize);
+    else
+        com.PrepareForRead();
+    do
+        Console.WriteLine(com.ReadNextData(previewSize > 0 ? previewSize : 10));
+    while (previewSize == 0 && !com.FinishedReading);
     com.FinalizeDatasource();
 }
 

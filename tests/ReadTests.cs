@@ -16,6 +16,13 @@ namespace BravaLor.Datasources.Highrise.Tests
         private const string Settings = "{\"Uri\":\"https://localhost\",\"Token\":\"" + HighriseServerFixture.Token + "\"}";
         private const string PersonSettings = "{\"Uri\":\"https://localhost\",\"Token\":\"" + HighriseServerFixture.Token + "\",\"Endpoint\":\"Person\"}";
 
+        private readonly HighriseServerFixture _server;
+
+        public ReadTests(HighriseServerFixture Server)
+        {
+            _server = Server;
+        }
+
         /// <summary>
         /// Reads in portions of 10 until FinishedReading, giving up after 100 portions.
         /// </summary>
@@ -58,6 +65,33 @@ namespace BravaLor.Datasources.Highrise.Tests
             var people = readAll(datasource).Cast<Person>().ToList();
             Assert.Equal(27, people.Count);
             Assert.Equal("Last 27", people.Last().DisplayName);
+        }
+
+        [Fact]
+        public void PreviewReadsTheFirstRecords()
+        {
+            IDatasource datasource = new HighriseSimpleDatasource();
+            datasource.Initialize(Settings, true);
+            datasource.PrepareForPreview(2);
+            var records = datasource.ReadNextData(2).Cast<HighriseSimplePhoneRecord>();
+            Assert.Equal(new[] { "Company 2", "Company 3" }, records.Select(r => r.DisplayName));
+        }
+
+        [Fact]
+        public void EndpointWithoutContactsGivesNoFields()
+        {
+            var companies = File.ReadAllText(Path.Combine(_server.DataFolder, "companies.xml"));
+            _server.WriteContacts("companies", new string[0]);
+            try
+            {
+                IDatasource datasource = new HighriseDatasource();
+                datasource.Initialize(Settings.Replace("}", ",\"Endpoint\":\"Company\"}"), true);
+                Assert.Empty(datasource.AutoCreateFields());
+            }
+            finally
+            {
+                File.WriteAllText(Path.Combine(_server.DataFolder, "companies.xml"), companies);
+            }
         }
 
         [Fact]

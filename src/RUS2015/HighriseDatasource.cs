@@ -70,7 +70,7 @@ namespace BravaLor.Datasources.Highrise.RUS2015
 
         protected override void DatasourcePrepareForPreview(int PreviewSize)
         {
-            throw new NotImplementedException();
+            DatasourcePrepareForRead();
         }
 
         protected override void DatasourcePrepareForRead()
@@ -119,8 +119,8 @@ namespace BravaLor.Datasources.Highrise.RUS2015
                 throw new ArgumentNullException("Data");
 
             List<DatasourceField> fields = new List<DatasourceField>();
-            // First throws when the endpoint returned no entities at all.
-            var firstEntity = Data.First();
+            // An endpoint that returned no entities at all gives no fields.
+            var firstEntity = Data.FirstOrDefault();
             if (firstEntity != null)
             {
                 // Field names come only from the serialized first entity. The phone-number test,

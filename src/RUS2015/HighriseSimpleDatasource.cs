@@ -74,7 +74,7 @@ namespace BravaLor.Datasources.Highrise.RUS2015
 
         protected override void DatasourcePrepareForPreview(int PreviewSize)
         {
-            throw new NotImplementedException();
+            DatasourcePrepareForRead();
         }
 
         /// <summary>
