@@ -105,8 +105,7 @@ namespace BravaLor.Datasources.RUS2015
         private static bool isPhoneNumber(string Value)
         {
             var number = Value.Trim();
-            return number.Length > 0
-                && number.All(c => char.IsAsciiDigit(c) || "+-()/. ".Contains(c))
+            return number.All(c => char.IsAsciiDigit(c) || "+-()/. ".Contains(c))
                 && number.Count(char.IsAsciiDigit) >= 6
                 && (number[0] == '+' || number[0] == '0' || !number.All(char.IsAsciiDigit));
         }

@@ -24,7 +24,7 @@ namespace BravaLor.Datasources.DelphiComDll.Interface
     }
 
     /// <summary>
-    /// The events a native host receives. An unknown totalRecords is given as -1.
+    /// The events a native host receives. An unknown TotalRecords is given as -1.
     /// </summary>
     [ComVisible(true)]
     [Guid("9D4A27E3-1C6B-4F85-A0D2-6E3B7C58F941")]
