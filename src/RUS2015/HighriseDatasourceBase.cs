@@ -158,7 +158,7 @@ namespace BravaLor.Datasources.Highrise.RUS2015
             fireLog(DatasourceLogLevel.Trace, string.Format("GET: {0}", Uri));
             try
             {
-                var response = request.GetResponse();
+                using var response = request.GetResponse();
                 fireLog(DatasourceLogLevel.Trace, "Response Uri: " + response.ResponseUri);
                 fireLog(DatasourceLogLevel.Trace, "Create XmlReader from response stream");
                 using (XmlReader reader = XmlReader.Create(response.GetResponseStream()))
