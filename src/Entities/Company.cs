@@ -35,7 +35,7 @@ namespace BravaLor.Datasources.Highrise.Entities
             PopupUri = builder.Uri.AbsoluteUri;
 
             // The query is lazy, so the phone numbers are parsed again on every enumeration.
-            PhoneNumbers = from n in phonenumbers.Descendants("phone-number") select new PhoneNumber((XContainer)n);
+            PhoneNumbers = from n in phonenumbers.Descendants("phone-number") select new PhoneNumber(n);
         }
     }
 }

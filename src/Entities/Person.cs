@@ -37,7 +37,7 @@ namespace BravaLor.Datasources.Highrise.Entities
             builder.Path = "people/" + Identifier;
             PopupUri = builder.Uri.AbsoluteUri;
 
-            PhoneNumbers = from n in phonenumbers.Descendants("phone-number") select new PhoneNumber((XContainer)n);
+            PhoneNumbers = from n in phonenumbers.Descendants("phone-number") select new PhoneNumber(n);
         }
     }
 }
