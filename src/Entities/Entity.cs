@@ -4,11 +4,11 @@ namespace BravaLor.Datasources.Highrise.Entities
 {
     public abstract class Entity
     {
-                /// <summary>
-                /// Returns an empty string, never null, when the element or the named child is
-                /// absent.
-                /// </summary>
-                protected string GetElementValue(XContainer element, string name)
+        /// <summary>
+        /// Returns an empty string, never null, when the element or the named child is
+        /// absent.
+        /// </summary>
+        protected string GetElementValue(XContainer element, string name)
         {
             if ((element == null) || (element.Element(name) == null))
             {
